@@ -6,10 +6,6 @@ using Microsoft.SensorServices.Rfid.Utilities;
 
 namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.Telrivia
 {
-    internal delegate void PrinterDiscovered(PrinterInfo printerInformation);
-    internal delegate void Discovering();
-    internal delegate void DiscoveringCompleted();
-
     internal class SatoPrinterDiscoverer : IDisposable
     {
         internal const int DISCOVERY_INTERVAL = 60;

@@ -3701,7 +3701,6 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 logger.Info("Firmware version : " + properties.firmware.ToString());
                 current.Add(new PropertyKey("General", "Location"), properties.location);
                 logger.Info("Firmware version : " + properties.location.ToString());
-                current.Add(new PropertyKey("General", "Location"), properties.description);
                 logger.Info("Firmware version : " + properties.description.ToString());
                 current.Add(new PropertyKey("RF", "Air Protocols Supported"), properties.airProtocolSupported);
                 logger.Info("Air Protocols Supported : " + properties.airProtocolSupported);

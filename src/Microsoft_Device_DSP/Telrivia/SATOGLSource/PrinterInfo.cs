@@ -268,7 +268,7 @@ namespace IxneVik
             return strMac;
         }
 
-        private static SNMP_Struct CreatePkgData()
+        internal static SNMP_Struct CreatePkgData()
         {
             SNMP_Struct snmpData = new SNMP_Struct
             {
@@ -284,7 +284,7 @@ namespace IxneVik
         }
 
 
-        private static byte[] ConstructPKG(SNMP_Struct pkgdata)
+        internal static byte[] ConstructPKG(SNMP_Struct pkgdata)
         {
             List<byte> temppkgData = new List<byte>();
             List<int> pkgLength_Idx = new List<int>();

@@ -123,6 +123,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             }
 
             discoverer = new SatoPrinterDiscoverer(logger, GetDiscovererInterval());
+            discoverer.PrinterDiscovered += newPrinterDiscovered;
 
             logger.Info("Init method called with HostId {0} Number of parameters {1}", hostId, providerInitParameters == null ? 0 : providerInitParameters.Count);
 

@@ -25,6 +25,19 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 		internal const int LISTTEMPLATES_REQUEST_TIMEOUT = 30000;
 		internal const int REMOVETEMPLATES_REQUEST_TIMEOUT = 15000;
 
+		// Printer control codes
+		internal const byte UTF8_SOH = (byte)CommandConstants.SOH;
+		internal const byte UTF8_STX = (byte)CommandConstants.STX;
+		internal const byte UTF8_ETX = (byte)CommandConstants.ETX;
+		internal const byte UTF8_ENQ = (byte)CommandConstants.ENQ;
+		internal const byte UTF8_ACK = (byte)CommandConstants.ACK;
+		internal const byte UTF8_NAK = (byte)CommandConstants.NAK;
+		internal const byte UTF8_ESC = (byte)CommandConstants.ESC;
+
+		internal const char ACK = CommandConstants.ACK;
+		internal const char NAK = CommandConstants.NAK;
+		internal const char ETX = CommandConstants.ETX;
+
 
 		private ProviderConstants() { }
 

@@ -1,0 +1,21 @@
+namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.Telrivia
+{
+    /// <summary>
+    /// Printer properties, defaults as in SatoProviderMetaData
+    /// </summary>
+    public class ProviderProperty
+    {
+        internal string vendor = "SATO";
+        internal string name = "";
+        internal string location = "";
+        internal string description = "";
+        internal string firmware = "";
+        internal string ipAddress = "";
+        internal string commandPort = "";
+        internal string currentTemplate = "";
+        internal string[] airProtocolSupported = new string[] { };
+        internal string[] airProtocolInUse = new string[] { };
+        internal string[] supportedConnType = new string[] { "TCP" };
+        internal int requestTimeout = 8000;
+    }
+}
