@@ -34,7 +34,7 @@ namespace SatoPrinterStandIn
         public string[] SupportedProtocols = { "EPC Class 1", "GEN 2" };
         public string ProtocolInUse = "GEN 2";
         public char Status = 'A';
-        public string[] ModuleStatus = { "RFM V2.01.00", "SN0000000000000042", "FP0103", "DS021", "PW270", "003" };
+        public string[] ModuleStatus = { "RFMOD V2.01.00", "SN0000000000000042", "FP0103", "DS021", "PW270", "003" };
 
         /// <param name="mac">12 hex digits</param>
         public SatoGLPrinter(string address, string mac, string name, string type, TextWriter output)
