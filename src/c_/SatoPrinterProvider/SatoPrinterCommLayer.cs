@@ -1663,6 +1663,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     commandString.Append("Z");
 
                     readTagData = "";
+                    ackStatus = (char)0;
                     currentPrinterCommand = ProviderCommand.GetPrintTemplate;
                     SendCommand(commandString.ToString());
 
@@ -1721,7 +1722,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 try
                 {
-                    printTempateNames.Clear();
+                    printTemplates.Clear();
                     String errorString = "";
                     GetAllPrintTemplatesCommand getCommand = (GetAllPrintTemplatesCommand)command;
 
@@ -3104,7 +3105,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 logger.Info("NAK received for GetPrintTemplate command");
                 rxString = "";
-                ackStatus = ProviderConstants.ETX;
+                ackStatus = ProviderConstants.NAK;
                 callCompleteEvent.Set();
                 return;
             }
