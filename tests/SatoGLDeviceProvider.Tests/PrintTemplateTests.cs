@@ -124,7 +124,7 @@ namespace SatoGLDeviceProvider.Tests
                 Assert.Equal(expected[i], label["Serial"] + " " + label["Lot"] + " " + label["Bits"]);
                 Assert.Equal("Widget", label["Product"]);
             }
-            string printed = session.FirstOutput.ToString();
+            string printed = session.FirstPrinted("SN0101");
             Assert.Equal(3, printed.Split(new[] { "_FORMAT=\"5\"" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("<variable name = \"Serial\">SN0101</variable>", printed);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.SensorServices.Rfid.Client;
+using System.Threading;
 using Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.Telrivia;
 using Microsoft.SensorServices.Rfid.Dspi;
 using Microsoft.SensorServices.Rfid.Utilities;
@@ -72,6 +73,16 @@ namespace SatoGLDeviceProvider.Tests
             CommandError error = Send(device, command).CommandError;
             Assert.True(error == null, command + " failed: " + error);
             return command;
+        }
+
+        /// <summary>Waits until the first printer has printed the text (print jobs get no answer), and returns all it printed.</summary>
+        public string FirstPrinted(string text)
+        {
+            for (int wait = 0; wait < 50 && !FirstOutput.ToString().Contains(text); wait++)
+            {
+                Thread.Sleep(100);
+            }
+            return FirstOutput.ToString();
         }
 
         public void Dispose()

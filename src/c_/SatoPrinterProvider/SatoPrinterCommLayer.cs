@@ -1255,7 +1255,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     String rup2ContentPath = "";
                     String rup3ContentPath = "";
 
-                    if (Directory.GetFiles(System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*BOOT.RPU")).Length == 0)
+                    if (Directory.GetFiles(upgradeFirmwareCommand.FirmwareUpgradePath, "*BOOT.RPU").Length == 0)
                     {
                         errorString = "One of the firmware upgrade file is missing '" +
                             System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*BOOT.RPU") + "'";
@@ -1263,10 +1263,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     }
                     else
                     {
-                         bootContentPath = Directory.GetFiles(System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*BOOT.RPU"))[0];
+                         bootContentPath = Directory.GetFiles(upgradeFirmwareCommand.FirmwareUpgradePath, "*BOOT.RPU")[0];
                     }
 
-                    if (Directory.GetFiles(System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*1.RPU")).Length == 0)
+                    if (Directory.GetFiles(upgradeFirmwareCommand.FirmwareUpgradePath, "*1.RPU").Length == 0)
                     {
                         errorString = "One of the firmware upgrade file is missing '" +
                             System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*1.RPU") + "'";
@@ -1274,10 +1274,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     }
                     else
                     {
-                         rup1ContentPath = Directory.GetFiles(System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*1.RPU"))[0];
+                         rup1ContentPath = Directory.GetFiles(upgradeFirmwareCommand.FirmwareUpgradePath, "*1.RPU")[0];
                     }
 
-                    if (Directory.GetFiles(System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*2.RPU")).Length == 0)
+                    if (Directory.GetFiles(upgradeFirmwareCommand.FirmwareUpgradePath, "*2.RPU").Length == 0)
                     {
                         errorString = "One of the firmware upgrade file is missing '" +
                             System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*2.RPU") + "'";
@@ -1285,10 +1285,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     }
                     else
                     {
-                         rup2ContentPath = Directory.GetFiles(System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*2.RPU"))[0];
+                         rup2ContentPath = Directory.GetFiles(upgradeFirmwareCommand.FirmwareUpgradePath, "*2.RPU")[0];
                     }
 
-                    if (Directory.GetFiles(System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*3.RPU")).Length == 0)
+                    if (Directory.GetFiles(upgradeFirmwareCommand.FirmwareUpgradePath, "*3.RPU").Length == 0)
                     {
                         errorString = "One of the firmware upgrade file is missing '" +
                             System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*3.RPU") + "'";
@@ -1296,7 +1296,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     }
                     else
                     {
-                         rup3ContentPath = Directory.GetFiles(System.IO.Path.Combine(upgradeFirmwareCommand.FirmwareUpgradePath, "*3.RPU"))[0];
+                         rup3ContentPath = Directory.GetFiles(upgradeFirmwareCommand.FirmwareUpgradePath, "*3.RPU")[0];
                     }
 
                     if (errorString.Length > 0)
@@ -1363,6 +1363,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
                     //send only boot content
                     SendCommand(bootMsg);
+                    bytesSent += bootMsg.Length;
 
                     for (; currentStage <= 3; currentStage++)
                     {
@@ -2803,7 +2804,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                         return;
                     }
 
-                    tempmoduleStatus = rxString.Substring(startPos, endPos - (startPos + 1));
+                    tempmoduleStatus = rxString.Substring(startPos + 1, endPos - (startPos + 1));
                 }
                 
                 logger.Info("Module status code : " + tempmoduleStatus);
