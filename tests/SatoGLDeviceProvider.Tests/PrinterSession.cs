@@ -42,6 +42,17 @@ namespace SatoGLDeviceProvider.Tests
             return new ConnectionInformation("SatoGL", new TcpTransportSettings(host, 9100));
         }
 
+        /// <summary>Vendor command parameters from names and values; a later value of a name replaces an earlier one.</summary>
+        public static VendorSpecificInformation Parameters(params string[] namesAndValues)
+        {
+            VendorSpecificInformation parameters = new VendorSpecificInformation();
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+            {
+                parameters[namesAndValues[i]] = namesAndValues[i + 1];
+            }
+            return parameters;
+        }
+
         /// <summary>GetDevice and SetupConnection, with the device's responses and notifications collected.</summary>
         public PhysicalDeviceProxy Connect(string host)
         {

@@ -21,24 +21,14 @@ namespace SatoGLDeviceProvider.Tests
             session.Dispose();
         }
 
-        private static VendorSpecificInformation Parameters(params string[] namesAndValues)
-        {
-            VendorSpecificInformation parameters = new VendorSpecificInformation();
-            for (int i = 0; i < namesAndValues.Length; i += 2)
-            {
-                parameters.Add(namesAndValues[i], namesAndValues[i + 1]);
-            }
-            return parameters;
-        }
-
         private VendorSpecificInformation Vendor(string name, params string[] namesAndValues)
         {
-            return session.Succeed(printer, new VendorDefinedCommand(name, Parameters(namesAndValues))).Response.VendorDefinedReplies;
+            return session.Succeed(printer, new VendorDefinedCommand(name, PrinterSession.Parameters(namesAndValues))).Response.VendorDefinedReplies;
         }
 
         private CommandError VendorError(string name, params string[] namesAndValues)
         {
-            return session.Send(printer, new VendorDefinedCommand(name, Parameters(namesAndValues))).CommandError;
+            return session.Send(printer, new VendorDefinedCommand(name, PrinterSession.Parameters(namesAndValues))).CommandError;
         }
 
         [Fact]
