@@ -41,11 +41,6 @@ namespace Microsoft.SensorServices.Rfid.Dspi
         public string PortName { get; private set; }
 
         public int BaudRate { get; private set; }
-
-        public override string ToString()
-        {
-            return PortName + "@" + BaudRate;
-        }
     }
 
     public class ConnectionInformation
@@ -177,19 +172,13 @@ namespace Microsoft.SensorServices.Rfid.Dspi
         public RfidDevicePropertyMetadata(Type type, string description, PropertyTargets targets, object defaultValue,
             bool isWritable, bool isMandatory, bool requiresRestart, bool isSupported, double minValue, double maxValue)
         {
-            Type = type;
             Description = description;
             DefaultValue = defaultValue;
-            IsWritable = isWritable;
         }
-
-        public Type Type { get; private set; }
 
         public string Description { get; private set; }
 
         public object DefaultValue { get; private set; }
-
-        public bool IsWritable { get; private set; }
     }
 
     public class RfidProviderPropertyMetadata
@@ -197,14 +186,8 @@ namespace Microsoft.SensorServices.Rfid.Dspi
         public RfidProviderPropertyMetadata(Type type, string description, object defaultValue,
             bool isWritable, bool isMandatory, bool requiresRestart)
         {
-            Type = type;
-            Description = description;
             DefaultValue = defaultValue;
         }
-
-        public Type Type { get; private set; }
-
-        public string Description { get; private set; }
 
         public object DefaultValue { get; private set; }
     }
@@ -236,12 +219,9 @@ namespace Microsoft.SensorServices.Rfid.Dspi
         public DiscoveryEventArgs(DeviceInformation deviceInformation, PropertyProfile propertyProfile)
         {
             DeviceInformation = deviceInformation;
-            PropertyProfile = propertyProfile;
         }
 
         public DeviceInformation DeviceInformation { get; private set; }
-
-        public PropertyProfile PropertyProfile { get; private set; }
     }
 
     public class NotificationEventArgs : EventArgs
@@ -275,8 +255,6 @@ namespace Microsoft.SensorServices.Rfid.Dspi
     /// <summary>An error raised by a provider; the message may hold {0}-style places for its arguments.</summary>
     public class RfidProviderException : Exception
     {
-        private readonly string errorCode;
-
         public RfidProviderException(string message, string errorCode, params object[] args)
             : this(message, null, errorCode, args)
         {
@@ -285,12 +263,6 @@ namespace Microsoft.SensorServices.Rfid.Dspi
         public RfidProviderException(string message, Exception innerException, string errorCode, params object[] args)
             : base(args.Length > 0 ? string.Format(message, args) : message, innerException)
         {
-            this.errorCode = errorCode;
-        }
-
-        public string ErrorCode
-        {
-            get { return errorCode; }
         }
     }
 

@@ -166,23 +166,17 @@ namespace System.IO.SensorServices.Rfid.Client
         public TagPrintedEvent(PrintLabel printLabel, bool success)
         {
             PrintLabel = printLabel;
-            Success = success;
         }
 
         public PrintLabel PrintLabel { get; private set; }
-
-        public bool Success { get; private set; }
     }
 
     public class FirmwareUpgradeProgressEvent
     {
         public FirmwareUpgradeProgressEvent(EventLevel level, string description, float progress)
         {
-            Description = description;
             Progress = progress;
         }
-
-        public string Description { get; private set; }
 
         public float Progress { get; private set; }
     }
