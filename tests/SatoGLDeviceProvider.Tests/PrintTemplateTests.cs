@@ -63,6 +63,19 @@ namespace SatoGLDeviceProvider.Tests
         }
 
         [Fact]
+        public void CurrentTemplateIsKeptPerPrinterWhileAnotherIsConnected()
+        {
+            Assert.Null(Add(Ship));
+            Assert.Null(Add(Box));
+            session.Succeed(printer, new SetCurrentPrintTemplateNameCommand("SHIP"));
+            session.Connect(PrinterSession.Second);
+            session.Succeed(printer, new SetCurrentPrintTemplateNameCommand("BOX"));
+            printer.Close();
+            printer.SetupConnection(null);
+            Assert.Equal("BOX", CurrentTemplateName());
+        }
+
+        [Fact]
         public void StandardizedTemplateHoldsTextBarcodeAndRfidFields()
         {
             Assert.Null(Add(Ship));

@@ -135,6 +135,17 @@ namespace SatoGLDeviceProvider.Tests
         }
 
         [Fact]
+        public void SetPropertyAnswersConnectionDownOnceThePrinterDroppedTheConnection()
+        {
+            PhysicalDeviceProxy printer = session.Connect(PrinterSession.First);
+            session.FirstPrinter.Dispose();
+            Thread.Sleep(1000);
+
+            CommandError error = session.Send(printer, new SetPropertyCommand(new EntityProperty(new PropertyKey("General", "Name"), "Dock 4"))).CommandError;
+            Assert.Same(ErrorCode.ConnectionDown, error.ErrorCode);
+        }
+
+        [Fact]
         public void PropertyProfileIsAppliedAndReadBackWhole()
         {
             PhysicalDeviceProxy printer = session.Connect(PrinterSession.First);

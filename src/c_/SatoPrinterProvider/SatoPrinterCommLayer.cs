@@ -42,7 +42,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <summary>
         /// reader identifier
         /// </summary>
-        private static string deviceId = "";
+        private string deviceId = "";
 
         /// <summary>
         /// reader name
@@ -539,7 +539,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     if (!isConnectionAlive())
                     {
                         ret[0] = setCommand;
-                        ret[1] = new ConnectionDownException();
+                        ret[1] = new CommandError(ErrorCode.ConnectionDown, "Connection down", ErrorCode.ConnectionDown.Value.ToString());
                     }
                     else
                     {
