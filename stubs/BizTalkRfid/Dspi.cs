@@ -281,11 +281,6 @@ namespace Microsoft.SensorServices.Rfid.Dspi
 
     public class ConnectionDownException : RfidProviderException
     {
-        public ConnectionDownException()
-            : this("Connection down")
-        {
-        }
-
         public ConnectionDownException(string message)
             : this(message, "")
         {
