@@ -339,6 +339,11 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                9100, false, false, false, true, 1000, 99999);
             general.Add(pkey, metadata);
             propertyMetaDatas.Add("Network", general);
+
+            //Source, Tag Read, Notification: advertised groups with no properties on this printer
+            propertyMetaDatas.Add("Source", new Dictionary<PropertyKey, RfidDevicePropertyMetadata>());
+            propertyMetaDatas.Add("Tag Read", new Dictionary<PropertyKey, RfidDevicePropertyMetadata>());
+            propertyMetaDatas.Add("Notification", new Dictionary<PropertyKey, RfidDevicePropertyMetadata>());
         }
 
         internal Dictionary<string, SourceType> SourceNames

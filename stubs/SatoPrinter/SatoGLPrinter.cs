@@ -35,6 +35,8 @@ namespace SatoPrinterStandIn
         public string ProtocolInUse = "GEN 2";
         public char Status = 'A';
         public string[] ModuleStatus = { "RFMOD V2.01.00", "SN0000000000000042", "FP0103", "DS021", "PW270", "003" };
+        /// <summary>Answer firmware content with a plain ACK in place of STX...ETX, as some firmware does.</summary>
+        public bool AcknowledgeFirmwareContent;
 
         /// <param name="mac">12 hex digits</param>
         public SatoGLPrinter(string address, string mac, string name, string type, TextWriter output)
@@ -227,7 +229,7 @@ namespace SatoPrinterStandIn
             {
                 output.WriteLine("{0} firmware content received: {1} bytes", name, content.Length);
                 content.Length = 0;
-                Send(client, STX + "OK" + ETX);
+                Send(client, AcknowledgeFirmwareContent ? ACK.ToString() : STX + "OK" + ETX);
             }
         }
 

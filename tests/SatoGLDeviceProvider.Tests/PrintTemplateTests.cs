@@ -11,7 +11,7 @@ namespace SatoGLDeviceProvider.Tests
     {
         private const string Ship = "\u001bA\u001b/Y,SHIP\u001bYS,5\u001b/X,1,0,Product\u001b%0\u001bH0100\u001bV0050\u001bL0202\u001bXMProduct"
             + "\u001b/X,2,0,Serial\u001b%1\u001bH0100\u001bV0150\u001bB103100*1*\u001b/X,3,0,Epc\u001bIP0e:h,epc:0\u001bZ";
-        private const string Box = "\u001bA\u001b/Y,BOX\u001bYS,5\u001b/X,1,0,Code\u001b%2\u001bH0200\u001bV0300\u001bXMCode\u001bZ";
+        private const string Box = "\u001bA\u001b/Y,BOX\u001bYS,5\u001b/X,1,0,Code\u001bH0200\u001bXMCode\u001bZ";
 
         private readonly PrinterSession session = new PrinterSession();
         private readonly PhysicalDeviceProxy printer;
@@ -94,6 +94,12 @@ namespace SatoGLDeviceProvider.Tests
             Assert.Equal(150, serial.VerticalPosition);
             Assert.Equal(90, serial.Rotation);
             Assert.Equal("Epc", Assert.IsType<RfidField>(fields[2]).Name);
+
+            Assert.Null(Add(Box));
+            TextField code = Assert.IsType<TextField>(session.Succeed(printer, new GetStandardizedPrintTemplateCommand("BOX")).Response.StandardizedTemplate[0]);
+            Assert.Equal(0, code.VerticalPosition);
+            Assert.Equal(200, code.HorizontalPosition);
+            Assert.Equal(0, code.Rotation);
         }
 
         [Fact]

@@ -86,6 +86,10 @@ namespace SatoGLDeviceProvider.Tests
             Assert.True(printer.IsConnectionAlive());
             Assert.Contains(DeviceCapability.PrintTag, printer.GetDeviceCapabilities());
             Assert.Contains("RF", printer.GetPropertyGroupNames());
+            foreach (string group in printer.GetPropertyGroupNames())
+            {
+                Assert.NotNull(printer.GetPropertyMetadata(group));
+            }
             Assert.Equal(2, printer.GetPropertyMetadata("RF").Count);
             Assert.Equal(11, printer.GetPropertyMetadata(null).Count);
             Assert.Throws<RfidProviderException>(() => printer.GetPropertyMetadata("Colour"));

@@ -39,10 +39,12 @@ namespace SatoGLDeviceProvider.Tests
                 "Rotation", "0", "FontType", "XM", "PrintText", "HELLO");
             Vendor("ADD_QR_BARCODE", "Pos-X", "10", "Pos-Y", "20", "ErrCorrectionLevel", "2", "ConcatenationMode", "0",
                 "CellSize", "5", "PrintData", "QRDATA");
+            Vendor("RECALL_GRAPHIC", "Pos-X", "30", "Pos-Y", "40", "GraphicType", "BMP", "Enlargement-H", "2", "Enlargement-V", "3",
+                "Rotation", "0", "CardSlot", "1", "RegisterNo", "5");
             Vendor("ADD_RFID_TAG", "PrintData", "TAG42", "SequentialNo", "0");
             Vendor("SET_PRINT_QTY", "Qty", "2");
 
-            string buffer = "[ESC]%0[ESC]V200[ESC]H100[ESC]P02[ESC]L0102[ESC]XMHELLO[ESC]V20[ESC]H10[ESC]BQ2005,QRDATA[ESC]IP0TAG42[ESC]Q2";
+            string buffer = "[ESC]%0[ESC]V200[ESC]H100[ESC]P02[ESC]L0102[ESC]XMHELLO[ESC]V20[ESC]H10[ESC]BQ2005,QRDATA[ESC]%0[ESC]V40[ESC]H30[ESC]L0203[ESC]CC1[ESC]GC005[ESC]IP0TAG42[ESC]Q2";
             Assert.Equal(buffer, Vendor("GET_CMD_BUFF")["COMMAND_BUFFER"]);
 
             Vendor("PRINT");
@@ -52,6 +54,9 @@ namespace SatoGLDeviceProvider.Tests
 
             Vendor("SND_SBPL_CMD", "Cmd", "[ESC]H0100[ESC]XMRAW");
             Assert.Contains("printed: <ESC>A<ESC>H0100<ESC>XMRAW<ESC>Z", session.FirstPrinted("XMRAW"));
+
+            Vendor("RFID_CONFIGURATION", "TagBitArea", "0", "PulseLength", "2");
+            Assert.Contains("printed: <ESC>A<ESC>IP4Tb:0,Pl:002;<ESC>Z", session.FirstPrinted("IP4"));
         }
 
         [Fact]
@@ -118,6 +123,8 @@ namespace SatoGLDeviceProvider.Tests
 
                 File.WriteAllText(Path.Combine(folder, "GL43.RPU"), new string('F', 1500));
                 session.Succeed(printer, new UpgradeFirmwareCommand(folder));
+                session.FirstPrinter.AcknowledgeFirmwareContent = true;
+                session.Succeed(printer, new UpgradeFirmwareCommand(folder));
             }
             finally
             {
@@ -126,7 +133,7 @@ namespace SatoGLDeviceProvider.Tests
 
             Assert.Equal(0f, ((FirmwareUpgradeProgressEvent)session.Notifications[0].Event).Progress);
             Assert.Equal(1f, ((FirmwareUpgradeProgressEvent)session.Notifications[session.Notifications.Count - 1].Event).Progress);
-            Assert.Equal(1 + 6, session.Notifications.Count);
+            Assert.Equal(2 * (1 + 6), session.Notifications.Count);
             Assert.Contains("SATO-1 reset", session.FirstOutput.ToString());
         }
     }

@@ -1384,6 +1384,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                         // Delay stages downloading for 0.1 ~ 1.0 sec
                         delay(100, 100);
                         // Enable DOWNLOAD mode
+                        currentPrinterCommand = ProviderCommand.UpgradeFirwareVersion_SendEOT;
                         SendCommand(enableMsg);
                         logger.Info("command sent, some reponse is expected from the printer {0}",
                             commandString.ToString());
@@ -1407,6 +1408,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
                         
                         // Send firmware contents (Max: 1024 bytes per each time)
+                        currentPrinterCommand = ProviderCommand.UpgradeFirwareVersion_SendFirmwareContent;
                         while (stageMsg.Length > 0)
                         {
                             String tempMsg = stageMsg.Substring(0, Math.Min(1024, stageMsg.Length));
@@ -2077,11 +2079,11 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                         //format : [1B]/X,1,Name,120,1,4,[1B]H0000[1B]V0476[1B]%0[1B]LTF11BTF11B0
                         fieldString = printTmplDataStr.Substring(xHeaderPos);
                         String fieldName = "";
-                        String hPos = "";
-                        String vPos = "";
+                        String hPos = "0";
+                        String vPos = "0";
                         String lValue = "";
                         String lSubValue = "";
-                        String rotation = "";
+                        String rotation = "0";
                         String[] tempStrArray = fieldString.Split(',');
 
                         String id = tempStrArray[1];

@@ -1639,6 +1639,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
             driverCommand.Append("H" + posX);
 
+            driverCommand.Append((char)27); //escape sequence 1
             driverCommand.Append("L");
             driverCommand.Append(horzEnlargement.PadLeft(2, '0'));
             driverCommand.Append(vertEnlargement.PadLeft(2, '0'));
@@ -2641,7 +2642,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 driverCommand.Append("Ps:" + protocol);
             }
-            if (((driverCommand.ToString()).Length > 3) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
+            if (((driverCommand.ToString()).Length > 4) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
             {
                 driverCommand.Append(",");
             }
@@ -2650,7 +2651,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 driverCommand.Append("Tb:" + tagBitArea);
             }
-            if (((driverCommand.ToString()).Length > 3) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
+            if (((driverCommand.ToString()).Length > 4) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
             {
                 driverCommand.Append(",");
             }
@@ -2659,7 +2660,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 driverCommand.Append("Mr:" + internalRetry);
             }
-            if (((driverCommand.ToString()).Length > 3) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
+            if (((driverCommand.ToString()).Length > 4) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
             {
                 driverCommand.Append(",");
             }
@@ -2668,7 +2669,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 driverCommand.Append("Ed:" + errorAction);
             }
-            if (((driverCommand.ToString()).Length > 3) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
+            if (((driverCommand.ToString()).Length > 4) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
             {
                 driverCommand.Append(",");
             }
@@ -2676,7 +2677,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 driverCommand.Append("Ec:" + maxErrorCount.PadLeft(2, '0'));
             }
-            if (((driverCommand.ToString()).Length > 3) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
+            if (((driverCommand.ToString()).Length > 4) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
             {
                 driverCommand.Append(",");
             }
@@ -2684,7 +2685,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 driverCommand.Append("Es:" + errorSlash);
             }
-            if (((driverCommand.ToString()).Length > 3) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
+            if (((driverCommand.ToString()).Length > 4) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
             {
                 driverCommand.Append(",");
             }
@@ -2692,7 +2693,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 driverCommand.Append("Eo:" + errorSignalOutput);
             }
-            if (((driverCommand.ToString()).Length > 3) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
+            if (((driverCommand.ToString()).Length > 4) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
             {
                 driverCommand.Append(",");
             }
@@ -2700,13 +2701,17 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 driverCommand.Append("Pl:" + pulseLength.PadLeft(3, '0'));
             }
-            if (((driverCommand.ToString()).Length > 3) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
+            if (((driverCommand.ToString()).Length > 4) && (driverCommand.ToString()[driverCommand.ToString().Length - 1] != ','))
             {
                 driverCommand.Append(",");
             }
             if (tagOffset.Length > 0)
             {
                 driverCommand.Append("To:" + tagOffset.PadLeft(3, '0'));
+            }
+            if (driverCommand[driverCommand.Length - 1] == ',')
+            {
+                driverCommand.Length--;
             }
 
             driverCommand.Append(";");
