@@ -15,8 +15,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             IntPtr dynFuncPtrStartSock = GetProcAddress(hModuleSTSOCK, "JCCStartupSocket");
             StartupSocketDelegate startupSocket = (StartupSocketDelegate)Marshal.GetDelegateForFunctionPointer(dynFuncPtrStartSock, typeof(StartupSocketDelegate));
             
-            bool startupReturnValue = startupSocket();
-            return startupReturnValue;
+            return startupSocket();
         }
 
         public static bool CleanupSocket()
@@ -25,9 +24,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             IntPtr dynFuncPtrCleanSock = GetProcAddress(hModuleCLEANSOCK, "JCCCleanupSocket");
             CleanupSocketDelegate cleanupProcedure = (CleanupSocketDelegate)Marshal.GetDelegateForFunctionPointer(dynFuncPtrCleanSock, typeof(CleanupSocketDelegate));
             
-            bool cleanupReturnValue = cleanupProcedure();
-
-            return cleanupReturnValue;
+            return cleanupProcedure();
         }
 
         [DllImport("JCCAPI32.DLL")]

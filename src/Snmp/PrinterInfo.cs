@@ -150,15 +150,15 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 if (strResults[(int)eResultIdx.eMAC] == RequestFromPrinter(Rid++, OIDsNetMAC[j], ip))
                 {
                     // Get the type
-                    strResults[6] = RequestFromPrinter(Rid++, OIDsNetType[j], ip);
-                    strResult += ListOfOID_infos[6] + " : " + strResults[6] + Environment.NewLine;
+                    strResults[(int)eResultIdx.eNICType] = RequestFromPrinter(Rid++, OIDsNetType[j], ip);
+                    strResult += ListOfOID_infos[(int)eResultIdx.eNICType] + " : " + strResults[(int)eResultIdx.eNICType] + Environment.NewLine;
 
                     // Get only the signal strength of WLAN, 
-                    if (strResults[6] == "Wlan")
+                    if (strResults[(int)eResultIdx.eNICType] == "Wlan")
                     {
                         strResults[(int)eResultIdx.eSignalStrength] = RequestFromPrinter(Rid++, OIDSignalStrength, ip);
                         // Print the result
-                        strResult += ListOfOID_infos[7] + " : " + strResults[(int)eResultIdx.eSignalStrength] + Environment.NewLine;
+                        strResult += ListOfOID_infos[(int)eResultIdx.eSignalStrength] + " : " + strResults[(int)eResultIdx.eSignalStrength] + Environment.NewLine;
 
                     }
 
@@ -202,7 +202,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                         {
                             if (OID.Remove(OID.Length - 2, 2) == "1.3.6.1.2.1.2.2.1.6" && reData[data.Length-1]>0)
                             {
-                                strResult = FormatMAC1(reData, data.Length);
+                                strResult = FormatMACBytes(reData, data.Length);
                             }
                             else if (reData[data.Length - 2] == 0x04)
                             {
@@ -215,15 +215,12 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                                 int tmp = 0;
                                 int counter;
 
-                                counter = (int)reData[data.Length - 1] - 1;
+                                counter = reData[data.Length - 1] - 1;
 
-                                int count = 0;
-
-                                for (int i = data.Length; i < data.Length+ (int)reData[data.Length - 1]; i++)
+                                for (int i = data.Length; i < data.Length+ reData[data.Length - 1]; i++)
                                 {
-                                    tmp += ((int)reData[i] << ((8 * counter)));
+                                    tmp += (reData[i] << ((8 * counter)));
                                     counter--;
-                                    count++;
                                 }
 
                                 strResult = tmp.ToString();
@@ -238,7 +235,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
                         }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
 
             }
@@ -261,26 +258,23 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             return data;
         }
 
-        private static string FormatMAC1(byte[] data, int idx)
+        private static string FormatMACBytes(byte[] data, int idx)
         {
             string template = "{0:X02}:{1:X02}:{2:X02}:{3:X02}:{4:X02}:{5:X02}";
-            string strMac = string.Format(template, data[idx++], data[idx++], data[idx++], data[idx++], data[idx++], data[idx++]);
-            return strMac;
+            return string.Format(template, data[idx++], data[idx++], data[idx++], data[idx++], data[idx++], data[idx++]);
         }
 
         internal static SNMP_Struct CreatePkgData()
         {
-            SNMP_Struct snmpData = new SNMP_Struct
+            return new SNMP_Struct
             {
                 Version = 1,
-                Community = (String)"public",
-                PDUtype = (byte)0xa0,
+                Community = "public",
+                PDUtype = 0xa0,
                 RequestId = 1,
                 ErrorStatus = 0,
                 ErrorIdx = 0
             };
-
-            return snmpData;
         }
 
 
