@@ -111,7 +111,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // Two escape sequence indicate that 
             // the characters that follow are text 
             // printing commands
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             // for scalable font, the horizontal
             // position of print command is set 
@@ -119,7 +119,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // of dots with 203 dots/inch printing density
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
             // IMPORTANT NOTE: ESC V signifying the start of a command
@@ -143,7 +143,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 // the characters that follow are text 
                 // printing commands
 
-                driverCommand.Append((char)27); //escape sequence 1
+                driverCommand.Append(CommandConstants.ESC); //escape sequence 1
                 driverCommand.Append("F");  //F Format ID (print format No.(variable name))
                 driverCommand.Append(printNoIncValue);//^ print data shift selection
                 driverCommand.Append(incDecSign);//+ print data shift direction
@@ -167,7 +167,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // explain text is stringified and XX is the number of characters 
             // of explain text
             // using quotes to indentify the string values for the font size
-            driverCommand.Append((char)27); //escape sequence 2
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 2
             driverCommand.Append(barcodeRatio);
             driverCommand.Append(barcodeType);
             driverCommand.Append(barWidth.PadLeft(2, '0'));
@@ -179,7 +179,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 // extra parameters for explain word 
                 if (explainWord.Length > 0)
                 {
-                    driverCommand.Append((char)27);
+                    driverCommand.Append(CommandConstants.ESC);
                     driverCommand.Append(explainWordFontType);
                     driverCommand.Append(explainWord);
                 }
@@ -271,7 +271,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -279,7 +279,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
@@ -299,7 +299,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 // the characters that follow are text 
                 // printing commands
 
-                driverCommand.Append((char)27); //escape sequence 1
+                driverCommand.Append(CommandConstants.ESC); //escape sequence 1
                 driverCommand.Append("F");  //F Format ID (print format No.(variable name))
                 driverCommand.Append(printNoIncValue);//^ print data shift selection
                 driverCommand.Append(incDecSign);//+ print data shift direction
@@ -325,7 +325,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // for four dots between barcode and explain text when the
             // explain text is stringified and XX is the number of characters 
             // of explain text
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("BI");
             driverCommand.Append(barWidth.PadLeft(2, '0'));
@@ -415,7 +415,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -423,7 +423,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
@@ -443,7 +443,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 // the characters that follow are text 
                 // printing commands
 
-                driverCommand.Append((char)27); //escape sequence 1
+                driverCommand.Append(CommandConstants.ESC); //escape sequence 1
                 driverCommand.Append("F");  //F Format ID (print format No.(variable name))
                 driverCommand.Append(printNoIncValue);//^ print data shift selection
                 driverCommand.Append(incDecSign);//+ print data shift direction
@@ -457,7 +457,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
             }
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             // Barcode printing command in SATO is defined as
             // "BC" +
@@ -559,7 +559,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -567,7 +567,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
@@ -587,7 +587,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 // the characters that follow are text 
                 // printing commands
 
-                driverCommand.Append((char)27); //escape sequence 1
+                driverCommand.Append(CommandConstants.ESC); //escape sequence 1
                 driverCommand.Append("F");  //F Format ID (print format No.(variable name))
                 driverCommand.Append(printNoIncValue);//^ print data shift selection
                 driverCommand.Append(incDecSign);//+ print data shift direction
@@ -613,7 +613,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // explain text is stringified and XX is the number of characters 
             // of explain text
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("BG");
             driverCommand.Append(barWidth.PadLeft(2, '0'));
@@ -655,7 +655,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -663,7 +663,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.	
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
@@ -677,7 +677,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // for four dots between barcode and explain text when the
             // explain text is stringified and XX is the number of characters 
             // of explain text
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("BF");
             driverCommand.Append(barWidth.PadLeft(2, '0'));
             driverCommand.Append(barHeight.PadLeft(3, '0'));
@@ -761,7 +761,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -769,7 +769,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
@@ -784,7 +784,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // t (+/-)(decimal / hex)
             if (sequState == "1")
             {
-                driverCommand.Append((char)27); //escape sequence 1
+                driverCommand.Append(CommandConstants.ESC); //escape sequence 1
                 driverCommand.Append("F");  //F Format ID (print format No.(variable name))
                 driverCommand.Append(printNoIncValue);//^ print data shift selection
                 driverCommand.Append(incDecSign);//+ print data shift direction
@@ -806,7 +806,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // for four dots between barcode and explain text when the
             // explain text is stringified and XX is the number of characters 
             // of explain text
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("BP");
 
             driverCommand.Append(printData);
@@ -849,7 +849,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -857,7 +857,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
@@ -869,7 +869,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // for four dots between barcode and explain text when the
             // explain text is stringified and XX is the number of characters 
             // of explain text
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("BQ");
             driverCommand.Append(errCorrectionLevel);
@@ -918,7 +918,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -926,14 +926,14 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
             // VeriCode Barcode printing command in SATO is defined as
             // "VC" + labelMatrixSize + errCorrectionLevel + 
             // + horizontalCellSize + verticalCellSize + printData
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("VC");
             driverCommand.Append(labelMatrixSize);
             driverCommand.Append(errCorrectionLevel);
@@ -995,7 +995,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -1003,14 +1003,14 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
             // Maxi Barcode printing command in SATO is defined as
             // "BV" + symbolNo + symboleDigitNo + mode
             // + printdata
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("BV");
             driverCommand.Append(symbolNo);
             driverCommand.Append(",");
@@ -1082,7 +1082,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // get the values of print data
             string printData = (string)paramsHashTable["PrintData".ToUpper()];
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -1090,7 +1090,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
@@ -1103,7 +1103,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // lineNoPerSymbole +
             // printData + 
             // pdfCodeType
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("BK");
             driverCommand.Append(minModeulWidthDimen.PadLeft(2, '0'));
             driverCommand.Append(minModeulVerticalDimen.PadLeft(2, '0'));
@@ -1185,7 +1185,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             }
 
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -1193,13 +1193,13 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
             if (sequState == "1")
             {
-                driverCommand.Append((char)27); //escape sequence 1
+                driverCommand.Append(CommandConstants.ESC); //escape sequence 1
                 driverCommand.Append("FX");
                 driverCommand.Append(contentNo.PadLeft(3, '0'));
                 driverCommand.Append(IncDecGraph);
@@ -1220,7 +1220,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // mirrorImage +
             // guidCellSize
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("BX");
             driverCommand.Append(fontID.PadLeft(2, '0'));
             driverCommand.Append(errCorrectionLevel.PadLeft(2, '0'));
@@ -1231,7 +1231,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             driverCommand.Append(mirrorImage);
             driverCommand.Append(guidCellSize.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("DC");
             driverCommand.Append(printData);
 
@@ -1288,30 +1288,30 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("%" + rotation);
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
             // each data in the command set in the correct
             // vertical and horizontal positions.
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("P");
             driverCommand.Append(chrPitch.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("L");
             driverCommand.Append(horzEnlargement.PadLeft(2, '0'));
             driverCommand.Append(vertEnlargement.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append(fontType);
 
             string isSmoothHighligth = "H";
@@ -1384,25 +1384,25 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("%" + rotation);
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
             // each data in the command set in the correct
             // vertical and horizontal positions.
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("P");
             driverCommand.Append(chrPitch.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("RD");
             driverCommand.Append(fontType);
             driverCommand.Append("00");
@@ -1474,25 +1474,25 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("%" + rotation);
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
             // each data in the command set in the correct
             // vertical and horizontal positions.
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("P");
             driverCommand.Append(chrPitch.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("$");
             driverCommand.Append(fontType);
             driverCommand.Append(",");
@@ -1502,7 +1502,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             driverCommand.Append(",");
             driverCommand.Append(fontShape);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("$=");
             driverCommand.Append(printText);
             logger.Info("Decoded add outline text command : " + driverCommand.ToString());
@@ -1552,30 +1552,30 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("%" + rotation);
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
             // each data in the command set in the correct
             // vertical and horizontal positions.
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("P");
             driverCommand.Append(chrPitch.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("L");
             driverCommand.Append(horzEnlargement.PadLeft(2, '0'));
             driverCommand.Append(vertEnlargement.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append(fontType);
             driverCommand.Append(printText);
             logger.Info("Decoded add text command : " + driverCommand.ToString());
@@ -1625,29 +1625,29 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("%" + rotation);
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
             // each data in the command set in the correct
             // vertical and horizontal positions.
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("L");
             driverCommand.Append(horzEnlargement.PadLeft(2, '0'));
             driverCommand.Append(vertEnlargement.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("CC" + cardSlot);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             if (graphicType.ToUpper() == "BMP")
                 driverCommand.Append("GC");
@@ -1673,9 +1673,9 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // get the values of card slot
             string cardSlot = (string)paramsHashTable["CardSlot".ToUpper()];
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("CC" + cardSlot);
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("BJS");
 
             logger.Info("Decoded print memory card status command : " + driverCommand.ToString());
@@ -1699,10 +1699,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // get the values of user ID
             string userID = (string)paramsHashTable["UserId".ToUpper()];
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("CC" + cardSlot);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("BJF");
             driverCommand.Append(userID);
 
@@ -1733,10 +1733,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 registerNo = (string)paramsHashTable["RegistereNoToClear".ToUpper()];
             }
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("CC" + cardSlot);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("*" + itemToClear);
 
@@ -1766,10 +1766,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // get the values of register no
             string registerNo = (string)paramsHashTable["RegisterNo".ToUpper()];
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("CC" + cardSlot);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("&R," + registerNo);
             logger.Info("Decoded recall overlay command : " + driverCommand.ToString());
@@ -1806,10 +1806,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 verticalWindowSize = (string)paramsHashTable["VerticalWindowSize".ToUpper()];
             }
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("CC" + cardSlot);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("&S," + registerNo);
             if ((horizontalWindowSize.Length > 0) && (verticalWindowSize != null && verticalWindowSize.Length > 0))
@@ -1850,10 +1850,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 }
             }
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("CC" + cardSlot);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("YR," + registerNo.PadLeft(2, '0'));
 
@@ -1861,7 +1861,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 if (fieldValue[fieldNo - 1].Length > 0)
                 {
-                    driverCommand.Append((char)27);
+                    driverCommand.Append(CommandConstants.ESC);
                     driverCommand.Append("/D," + fieldNo.ToString() + ",");
                     driverCommand.Append(fieldValue[fieldNo - 1]);
                 }
@@ -1896,7 +1896,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // get the values of minute
             string minute = (string)paramsHashTable["Minute".ToUpper()];
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("WT");
             driverCommand.Append(year.PadLeft(2, '0'));
@@ -1929,16 +1929,16 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // get the values of print content
             string printContent = (string)paramsHashTable["PrintContent".ToUpper()];
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append(fontType);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("WA");
             driverCommand.Append(printContent);
@@ -2017,7 +2017,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // using HPos-X where the pos-x is in units 
             // of dots with 203 dots/inch printing density
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -2025,20 +2025,20 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("P");
             driverCommand.Append(chrPitch.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("L");
             driverCommand.Append(horzEnlargement.PadLeft(2, '0'));
             driverCommand.Append(vertEnlargement.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("F");
             driverCommand.Append(printNoIncrement);
             driverCommand.Append(incDecSign);
@@ -2049,7 +2049,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             driverCommand.Append(invalid0);
             driverCommand.Append(",");
             driverCommand.Append(decimalHex);
-            driverCommand.Append((char)27);// escape code is use to separate the two function codes in the command
+            driverCommand.Append(CommandConstants.ESC);// escape code is use to separate the two function codes in the command
 
             driverCommand.Append(fontType);
             driverCommand.Append(printData);
@@ -2085,7 +2085,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // get the values of horizontal offset from print position
             string horizontalOffset = (string)paramsHashTable["HorizontalLineLength".ToUpper()];
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
@@ -2093,11 +2093,11 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // vertical and horizontal positions.
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("FW");
             driverCommand.Append(verticalWidth.PadLeft(2, '0'));
             driverCommand.Append(horizontalWidth.PadLeft(2, '0'));
@@ -2124,7 +2124,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // get the values of print Qty
             string printQty = (string)paramsHashTable["Qty".ToUpper()];
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("Q" + printQty);
 
             logger.Info("Decoded set print qty command : " + driverCommand.ToString());
@@ -2216,7 +2216,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // t (+/-)(decimal / hex)
             if (sequState == "1")
             {
-                driverCommand.Append((char)27); //escape sequence 1
+                driverCommand.Append(CommandConstants.ESC); //escape sequence 1
                 driverCommand.Append("F");  //F Format ID (print format No.(variable name))
                 driverCommand.Append(printNoIncValue);//^ print data shift selection
                 driverCommand.Append(incDecSign);//+ print data shift direction
@@ -2231,7 +2231,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
             }
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("IP0");
 
@@ -2359,7 +2359,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
             if (sequState == "1")
             {
-                driverCommand.Append((char)27); //escape sequence 1
+                driverCommand.Append(CommandConstants.ESC); //escape sequence 1
                 driverCommand.Append("F");  //F Format ID (print format No.(variable name))
                 driverCommand.Append(printNoIncValue);//^ print data shift selection
                 driverCommand.Append(incDecSign);//+ print data shift direction
@@ -2441,7 +2441,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 serialNo = (string)paramsHashTable["SerialNo".ToUpper()];
             }
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("IP0");
 
@@ -2530,12 +2530,12 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // Append method is used to reduce the overhead of repeatedly creating new strings.
             StringBuilder driverCommand = new StringBuilder();
 
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("A");
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("IP3");
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("Z");
             logger.Info("Decoded get module status command : " + driverCommand.ToString());
             return driverCommand.ToString();
@@ -2558,7 +2558,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             string outputPower = (string)paramsHashTable["OutputPower".ToUpper()];
 
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("IP5");
             driverCommand.Append(outputPower.PadLeft(3, '0'));
@@ -2636,7 +2636,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 tagOffset = (string)paramsHashTable["TagOffset".ToUpper()];
             }
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("IP4");
             if (protocol.Length > 0)
             {
@@ -2753,27 +2753,27 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 logoID = (string)paramsHashTable["LogoIDNo".ToUpper()];
             }
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("%" + rotation);
             // IMPORTANT NOTE: ESC V signifying the start of a command
             // is appended within the barcode command so that
             // separate ESC V ESC H can be used to place
             // each data in the command set in the correct
             // vertical and horizontal positions.
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("V" + posY);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("H" + posX);
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
 
             driverCommand.Append("L");
             driverCommand.Append(horzEnlargement.PadLeft(2, '0'));
             driverCommand.Append(vertEnlargement.PadLeft(2, '0'));
 
-            driverCommand.Append((char)27); //escape sequence 1
+            driverCommand.Append(CommandConstants.ESC); //escape sequence 1
             driverCommand.Append("TM");
             driverCommand.Append(logoID);
             logger.Info("Decoded add EPF trademark command : " + driverCommand.ToString());
@@ -2802,7 +2802,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
             string ID = (string)paramsHashTable["ID".ToUpper()];
 
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("TU");
             driverCommand.Append("1,");
             driverCommand.Append(blockNo.PadLeft(2, '0'));
@@ -2826,7 +2826,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             // decode the parameters passed into the function decoded into key value pair
             DecodeCustomCommandParams(paramsInArray);
 
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("TU");
             driverCommand.Append("0");
             logger.Info("Decoded end read tag data and print command : " + driverCommand.ToString());
@@ -2849,7 +2849,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
             string slotNo = (string)paramsHashTable["SlotNo".ToUpper()];
 
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("EX");
             driverCommand.Append(slotNo);
             logger.Info("Decoded memory area enlarge command : " + driverCommand.ToString());
@@ -2874,7 +2874,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             string verticalLabelSize = (string)paramsHashTable["VerticalLabelSize".ToUpper()];
             string horizontalLabelSize = (string)paramsHashTable["HorizontalLabelSize".ToUpper()];
 
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("A1");
             driverCommand.Append(verticalLabelSize.PadLeft(4, '0'));
             driverCommand.Append(horizontalLabelSize.PadLeft(4, '0'));
@@ -2887,13 +2887,13 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         {
             StringBuilder driverCommand = new StringBuilder();
 
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("A");
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("CH");
             driverCommand.Append(sbplMode ? "1" : "0");
 
-            driverCommand.Append((char)27);
+            driverCommand.Append(CommandConstants.ESC);
             driverCommand.Append("Z");
 
             return driverCommand.ToString();

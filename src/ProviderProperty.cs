@@ -5,7 +5,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
     /// </summary>
     public class ProviderProperty
     {
-        internal string vendor = "SATO";
+        internal string vendor = ProviderConstants.VENDOR;
         internal string name = "";
         internal string location = "";
         internal string description = "";
@@ -16,6 +16,6 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         internal string[] airProtocolSupported = new string[] { };
         internal string[] airProtocolInUse = new string[] { };
         internal string[] supportedConnType = new string[] { "TCP" };
-        internal int requestTimeout = 8000;
+        internal int requestTimeout = ProviderConstants.DEFAULT_DATA_WAIT_TIME;
     }
 }

@@ -263,7 +263,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             logger.Info("InitRfidEntityMetadata, Vendor");
             PropertyKey pkey = new PropertyKey("General", "Vendor");
             RfidDevicePropertyMetadata metadata = new RfidDevicePropertyMetadata(typeof(string), "Provider vendor",
-            PropertyTargets.Static, "SATO", false, false, false, false);
+            PropertyTargets.Static, ProviderConstants.VENDOR, false, false, false, false);
 
             Dictionary<PropertyKey, RfidDevicePropertyMetadata> general =
                 new Dictionary<PropertyKey, RfidDevicePropertyMetadata>();
@@ -314,7 +314,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             logger.Info("InitRfidEntityMetadata, RequestTimeout");
             pkey = new PropertyKey("Command", "Request Timeout");
             metadata = new RfidDevicePropertyMetadata(typeof(Int32), "Request timeout for any command",
-                PropertyTargets.Static, 8000, true, false, false, false, 0, 99999);
+                PropertyTargets.Static, ProviderConstants.DEFAULT_DATA_WAIT_TIME, true, false, false, false, 0, 99999);
             general.Add(pkey, metadata);
             propertyMetaDatas.Add("Command", general);
 
@@ -336,7 +336,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             pkey = new PropertyKey("Network", "Command Port");
             metadata = new RfidDevicePropertyMetadata(typeof(int),
                "Port # for TCP connection type", PropertyTargets.Static, 
-               9100, false, false, false, true, 1000, 99999);
+               ProviderConstants.PORT_NO, false, false, false, true, 1000, 99999);
             general.Add(pkey, metadata);
             propertyMetaDatas.Add("Network", general);
 

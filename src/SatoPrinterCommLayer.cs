@@ -77,17 +77,17 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <summary>
         /// Wait time for serial command response in ms
         /// </summary> 
-        internal int dataWaitTime = 8000; //default
+        internal int dataWaitTime = ProviderConstants.DEFAULT_DATA_WAIT_TIME; //default
 
         /// <summary>
         /// Wait time for listTemplates in ms
         /// </summary> 
-        internal int dataWaitTime4ListTemplates = 30000; //default
+        internal int dataWaitTime4ListTemplates = ProviderConstants.LISTTEMPLATES_REQUEST_TIMEOUT; //default
 
         /// <summary>
         /// Wait time for removeTemplate in ms
         /// </summary> 
-        internal int dataWaitTime4RemoveTemplate = 15000; //default
+        internal int dataWaitTime4RemoveTemplate = ProviderConstants.REMOVETEMPLATES_REQUEST_TIMEOUT; //default
 
         /// <summary>
         /// Event to signal if printer enquiry reply is received
@@ -735,7 +735,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>GetTagDataResponse, error</returns>
         public object[] SendGetTagDataCommand(Command command)
         {
-            logger.Info("SendGetTagDataCommand called {0}", (GetTagDataCommand)command);
+            logger.Info("SendGetTagDataCommand called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
@@ -885,7 +885,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     }
 
                     //create the response
-                    vdCommand.Response = new VendorDefinedResponse("SATO", new VendorSpecificInformation());
+                    vdCommand.Response = new VendorDefinedResponse(ProviderConstants.VENDOR, new VendorSpecificInformation());
 
                     if (vdCommand.Name.ToUpper() == "SET_PRINT_QTY")
                     {
@@ -933,7 +933,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     else if (vdCommand.Name.ToUpper() == "VENDOR_COMMAND_LIST")
                     {
                         Hashtable commandList = cmdVerifier.GetCommandList();
-                        vdCommand.Response = new VendorDefinedResponse("SATO", new VendorSpecificInformation());
+                        vdCommand.Response = new VendorDefinedResponse(ProviderConstants.VENDOR, new VendorSpecificInformation());
                         vdCommand.Response.VendorDefinedReplies = new VendorSpecificInformation();
                         foreach (string cmdName in commandList.Keys)
                         {
@@ -1179,7 +1179,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                         commandBuilder.Append(cmdBuffer.ToString());
                         cmdBuffer = new StringBuilder();
 
-                        string tempCmdStr = commandBuilder.ToString().Replace("[ESC]", new String((char)0x1b,1));
+                        string tempCmdStr = commandBuilder.ToString().Replace("[ESC]", new String(CommandConstants.ESC,1));
 
                         commandBuilder = new StringBuilder();
                         StringBuilder cmdPattern1 = new StringBuilder();
@@ -1308,7 +1308,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     }
 
                     // Derive firmware upgrade command
-                    commandString.Append('\u0004');
+                    commandString.Append(CommandConstants.EOT);
                     commandString.Append("1");
                     String enableMsg = commandString.ToString();
 
@@ -3293,9 +3293,9 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         private String DecodeStatus(char statusCode)
         {
             StringBuilder sbFullCode = new StringBuilder();
-            byte his = (byte)statusCode;
-            sbFullCode.AppendFormat("{0:x}", (his >> 4));
-            sbFullCode.AppendFormat("{0:x}", (his & 0xF));
+            byte statusByte = (byte)statusCode;
+            sbFullCode.AppendFormat("{0:x}", (statusByte >> 4));
+            sbFullCode.AppendFormat("{0:x}", (statusByte & 0xF));
             sbFullCode.Append("-");
             switch (statusCode)
             {

@@ -21,7 +21,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
         }
 
-        public int discoveryInterval = 60;  // 60s
+        public int discoveryInterval = DISCOVERY_INTERVAL;  // 60s
         private Hashtable printers = new Hashtable();
         private Thread discoveryThread;
         private bool processDiscovery;
@@ -81,7 +81,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             this.processDiscovery = false;
 
             DateTime startTime = DateTime.Now;
-            while (((TimeSpan)(System.DateTime.Now - startTime)).TotalSeconds < 3)
+            while ((System.DateTime.Now - startTime).TotalSeconds < 3)
             {
                 System.Threading.Thread.Sleep(100);
             }
@@ -98,7 +98,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             DateTime lastDiscoveryTime = DateTime.MinValue;
             while (this.processDiscovery)
             {
-                if (((TimeSpan)(System.DateTime.Now - lastDiscoveryTime)).TotalSeconds < this.discoveryInterval)
+                if ((System.DateTime.Now - lastDiscoveryTime).TotalSeconds < this.discoveryInterval)
                 {
                     Thread.Sleep(100);
                     continue;

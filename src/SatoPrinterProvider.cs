@@ -150,7 +150,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
 		private int GetDiscovererInterval()
 		{
-			PropertyKey key = new PropertyKey("General", "Discovery Interval");			
+			PropertyKey key = new PropertyKey("General", SatoPrinterDiscoverer.PropertyDiscoveryInterval);			
 			return (Int32)GetProviderProperty(key);
 		}
 
@@ -256,7 +256,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         internal void newPrinterDiscovered(PrinterInfo printerInfo)
         {
             DeviceInformation devInfoFromProvider = null;
-            TcpTransportSettings transport = new TcpTransportSettings(printerInfo.ipAddress.ToString(), 9100);
+            TcpTransportSettings transport = new TcpTransportSettings(printerInfo.ipAddress.ToString(), ProviderConstants.PORT_NO);
             devInfoFromProvider = new DeviceInformation(printerInfo.macAddress, new ConnectionInformation(providerName, transport), null);
 			PropertyProfile devPropProfile = new PropertyProfile();
 

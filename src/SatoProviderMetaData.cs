@@ -12,8 +12,8 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 		{
 			get
 			{
-                return new ProviderInformation("SATO", 
-					"Sato GL Device Service Provider Implementation", 
+                return new ProviderInformation(ProviderConstants.VENDOR, 
+					ProviderConstants.DESCRIPTION, 
 					ProviderConstants.VERSION);
 			}
 		}
@@ -35,7 +35,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 		{
 		    Dictionary<PropertyKey, RfidDevicePropertyMetadata> dictionary = new Dictionary<PropertyKey, RfidDevicePropertyMetadata>();
 		    PropertyKey vendorKey = new PropertyKey("General", "Vendor");
-		    RfidDevicePropertyMetadata vendorMeta = new RfidDevicePropertyMetadata(typeof(string), "Provider vendor", PropertyTargets.PhysicalDevice, "SATO", false, false, false, false);
+		    RfidDevicePropertyMetadata vendorMeta = new RfidDevicePropertyMetadata(typeof(string), "Provider vendor", PropertyTargets.PhysicalDevice, ProviderConstants.VENDOR, false, false, false, false);
 		    dictionary.Add(vendorKey, vendorMeta);
 
 		    PropertyKey nameKey = new PropertyKey("General", "Name");
@@ -64,7 +64,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
 			const string CommandPropGroup = "Command";
 			PropertyKey requestTimeoutKey = new PropertyKey(CommandPropGroup, "Request Timeout");
-            RfidDevicePropertyMetadata requestTimeoutMeta = new RfidDevicePropertyMetadata(typeof(int), "Request timeout for any command", PropertyTargets.PhysicalDevice, 8000, true, false, false, false, (double)0, (double)0x1869f);
+            RfidDevicePropertyMetadata requestTimeoutMeta = new RfidDevicePropertyMetadata(typeof(int), "Request timeout for any command", PropertyTargets.PhysicalDevice, ProviderConstants.DEFAULT_DATA_WAIT_TIME, true, false, false, false, 0, 99999);
 			dictionary.Add(requestTimeoutKey, requestTimeoutMeta);
 
 			const string NetworkPropGroup = "Network";
@@ -73,7 +73,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 			dictionary.Add(transportTypeSupportedKey, transportTypeSupportedMeta);
 
 			PropertyKey portKey = new PropertyKey(NetworkPropGroup, "Command Port");
-			RfidDevicePropertyMetadata portMeta = new RfidDevicePropertyMetadata(typeof(int), "Port # for TCP connection type", PropertyTargets.PhysicalDevice, 9100, false, false, false, true, 1024, 99999);
+			RfidDevicePropertyMetadata portMeta = new RfidDevicePropertyMetadata(typeof(int), "Port # for TCP connection type", PropertyTargets.PhysicalDevice, ProviderConstants.PORT_NO, false, false, false, true, 1024, 99999);
 			dictionary.Add(portKey, portMeta);
 
 			PropertyKey ipAddressKey = new PropertyKey(NetworkPropGroup, "IP Address");
@@ -88,8 +88,8 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
 		    Dictionary<PropertyKey, RfidProviderPropertyMetadata> dictionary = new Dictionary<PropertyKey, RfidProviderPropertyMetadata>();
 
-		    PropertyKey idIntervalKey = new PropertyKey("General", "Discovery Interval");
-		    RfidProviderPropertyMetadata idMeta = new RfidProviderPropertyMetadata(typeof(System.Int32), "Discovery interval in term of second", 60, true, false, false);
+		    PropertyKey idIntervalKey = new PropertyKey("General", SatoPrinterDiscoverer.PropertyDiscoveryInterval);
+		    RfidProviderPropertyMetadata idMeta = new RfidProviderPropertyMetadata(typeof(System.Int32), "Discovery interval in term of second", SatoPrinterDiscoverer.DISCOVERY_INTERVAL, true, false, false);
 		    dictionary.Add(idIntervalKey, idMeta);
 
 		    return dictionary;
