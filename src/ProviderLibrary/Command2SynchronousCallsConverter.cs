@@ -33,11 +33,11 @@ namespace Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary
                 commands2Functions = new Hashtable(INITIAL_FUNCTIONS_SIZE);
                 Type[] types = providerAssembly.GetTypes();
                 IRSPIFunction function;
-                foreach (Type abstractFunction in types)
+                foreach (Type functionType in types)
                 {
-                    if ((!abstractFunction.IsInterface) && (!abstractFunction.IsAbstract) && typeof(IRSPIFunction).IsAssignableFrom(abstractFunction))
+                    if ((!functionType.IsInterface) && (!functionType.IsAbstract) && typeof(IRSPIFunction).IsAssignableFrom(functionType))
                     {
-                        function = (IRSPIFunction)providerAssembly.CreateInstance(abstractFunction.FullName);
+                        function = (IRSPIFunction)providerAssembly.CreateInstance(functionType.FullName);
                         function.init(logger);
                         commands2Functions[function.Command] = function;
                     }
