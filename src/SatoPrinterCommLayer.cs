@@ -885,7 +885,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     }
 
                     //create the response
-                    vdCommand.Response = new VendorDefinedResponse(ProviderConstants.VENDOR, new VendorSpecificInformation());
+                    vdCommand.Response = new VendorDefinedResponse("SATO", new VendorSpecificInformation());
 
                     if (vdCommand.Name.ToUpper() == "SET_PRINT_QTY")
                     {
@@ -933,7 +933,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     else if (vdCommand.Name.ToUpper() == "VENDOR_COMMAND_LIST")
                     {
                         Hashtable commandList = cmdVerifier.GetCommandList();
-                        vdCommand.Response = new VendorDefinedResponse(ProviderConstants.VENDOR, new VendorSpecificInformation());
+                        vdCommand.Response = new VendorDefinedResponse("SATO", new VendorSpecificInformation());
                         vdCommand.Response.VendorDefinedReplies = new VendorSpecificInformation();
                         foreach (string cmdName in commandList.Keys)
                         {
