@@ -1478,8 +1478,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>GetCurrentPrintTemplateNameResponse, error</returns>
         public object[] SendGetCurrentPrintTemplateNameCommand(Command command)
         {
-            logger.Info("SendGetCurrentPrintTemplateName called {0}",
-                (GetCurrentPrintTemplateNameCommand)command);
+            logger.Info("SendGetCurrentPrintTemplateName called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
@@ -1535,8 +1534,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>SetCurrentPrintTemplateNameResponse, error</returns>
         public object[] SendSetCurrentPrintTemplateNameCommand(Command command)
         {
-            logger.Info("SendSetCurrentPrintTemplateName called {0}",
-                (SetCurrentPrintTemplateNameCommand)command);
+            logger.Info("SendSetCurrentPrintTemplateName called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
@@ -1573,8 +1571,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>GetAllPrintTemplateNamesResponse, error</returns>
         public object[] SendGetAllPrintTemplateNamesCommand(Command command)
         {
-            logger.Info("SendGetAllPrintTemplateNamesCommand called {0}",
-                (GetAllPrintTemplateNamesCommand)command);
+            logger.Info("SendGetAllPrintTemplateNamesCommand called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
@@ -1641,8 +1638,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>GetPrintTemplateResponse, error</returns>
         public object[] SendGetPrintTemplateCommand(Command command)
         {
-            logger.Info("SendGetPrintTemplateCommand called {0}",
-                (GetPrintTemplateCommand)command);
+            logger.Info("SendGetPrintTemplateCommand called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
@@ -1718,8 +1714,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>GetAllPrintTemplatesResponse, error</returns>
         public object[] SendGetAllPrintTemplatesCommand(Command command)
         {
-            logger.Info("SendGetAllPrintTemplatesCommand called {0}",
-                (GetAllPrintTemplatesCommand)command);
+            logger.Info("SendGetAllPrintTemplatesCommand called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
@@ -1786,8 +1781,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>RemovePrintTemplateResponse, error</returns>
         public object[] SendRemovePrintTemplateCommand(Command command)
         {
-            logger.Info("SendRemovePrintTemplateCommand called {0}",
-                (RemovePrintTemplateCommand)command);
+            logger.Info("SendRemovePrintTemplateCommand called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
@@ -1795,23 +1789,23 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 {
                     ackStatus = (char)0;
                     String errorString = "";
-                    RemovePrintTemplateCommand getCommand = (RemovePrintTemplateCommand)command;
+                    RemovePrintTemplateCommand removeCommand = (RemovePrintTemplateCommand)command;
 
                     StringBuilder commandString = new StringBuilder();
                     String formatNoString = "";
 
-                    if (!PrintTemplateNameExist(getCommand.TemplateName))
+                    if (!PrintTemplateNameExist(removeCommand.TemplateName))
                     {
-                        errorString = "The template name '" + getCommand.TemplateName + "' does not exist";
+                        errorString = "The template name '" + removeCommand.TemplateName + "' does not exist";
                         logger.Error(errorString);
 
-                        ret[0] = getCommand;
+                        ret[0] = removeCommand;
                         ret[1] = new CommandError(ErrorCode.UnknownError, errorString,
                                 ErrorCode.UnknownError.Value.ToString());
                         return ret;
                     }
 
-                    GetPrintTemplateCommand tempateCmd = new GetPrintTemplateCommand(getCommand.TemplateName);
+                    GetPrintTemplateCommand tempateCmd = new GetPrintTemplateCommand(removeCommand.TemplateName);
                     SendGetPrintTemplateCommand(tempateCmd);
 
                     if (tempateCmd.Response != null)
@@ -1831,7 +1825,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                         errorString = "Invalid template content";
                         logger.Error(errorString);
 
-                        ret[0] = getCommand;
+                        ret[0] = removeCommand;
                         ret[1] = new CommandError(ErrorCode.UnknownError, errorString,
                                 ErrorCode.UnknownError.Value.ToString());
                         return ret;
@@ -1868,7 +1862,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                         if (logger.CurrentLevel >= LogLevel.Trace)
                             logger.Info(errorString);
 
-                        ret[0] = getCommand;
+                        ret[0] = removeCommand;
                         ret[1] = new CommandError(ErrorCode.UnknownError, errorString,
                             ErrorCode.UnknownError.Value.ToString());
                         return ret;
@@ -1877,14 +1871,14 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     if (ackStatus == ProviderConstants.NAK)//template name not exist
                     {
                         errorString = "NAK response from the printer";
-                        ret[0] = getCommand;
+                        ret[0] = removeCommand;
                         ret[1] = new CommandError(ErrorCode.UnknownError, errorString,
                             ErrorCode.UnknownError.Value.ToString());
                         return ret;
                     }
 
-                    getCommand.Response = new RemovePrintTemplateResponse();
-                    ret[0] = getCommand;
+                    removeCommand.Response = new RemovePrintTemplateResponse();
+                    ret[0] = removeCommand;
                     ret[1] = null;
                 }
                 catch (Exception e)
@@ -1908,8 +1902,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>AddPrintTemplateResponse, error</returns>
         public object[] SendAddPrintTemplateCommand(Command command)
         {
-            logger.Info("SendAddPrintTemplateCommand called {0}",
-                (AddPrintTemplateCommand)command);
+            logger.Info("SendAddPrintTemplateCommand called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
@@ -2022,8 +2015,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         /// <returns>GetStandardizedPrintTemplateResponse, error</returns>
         public object[] SendGetStandardisePrintTemplateCommand(Command command)
         {
-            logger.Info("SendGetStandardisePrintTemplateCommand called {0}",
-                (GetStandardizedPrintTemplateCommand)command);
+            logger.Info("SendGetStandardisePrintTemplateCommand called {0}", command);
             object[] ret = new object[2];
             lock (this)
             {
