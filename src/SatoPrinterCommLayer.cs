@@ -2758,7 +2758,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             catch { }
             logger.Info("tagDataInAsc : {0}", tagDataInAsc); 
 
-            if (tagDataInAsc.IndexOf("EPC_Tag_Err") >= 0)
+            if (tagDataInAsc.IndexOf(CommandConstants.RES_EPC_TAG_ERR) >= 0)
             {
                 readTagData = String.Empty;
             }
