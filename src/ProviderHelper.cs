@@ -48,8 +48,8 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         {
             List<IPAddress> ips = new List<IPAddress>();
             ips.Add(Dns.GetHostAddresses(host)[0]);
-            Snmp.PrinterInfo.ProcessSNMPRequest(ips);
-            return Snmp.PrinterInfo.ResultList[0][(int)Snmp.eResultIdx.eMAC].Replace(':', '-');
+            IxneVik.PrinterInfo.ProcessSNMPRequest(ips);
+            return IxneVik.PrinterInfo.ResultList[0][(int)IxneVik.eResultIdx.eMAC].Replace(':', '-');
         }
 
         /// <summary>

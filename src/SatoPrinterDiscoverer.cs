@@ -112,8 +112,8 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 System.Threading.Thread.Sleep(100);
 
                 this.logger.Info("GLDiscovery, call search print server api");
-                printerCount =  Snmp.SATOGLFinder.Discover();
-                List<string []> resultList = Snmp.SATOGLFinder.ResultList;
+                printerCount =  IxneVik.SATOGLFinder.Discover();
+                List<string []> resultList = IxneVik.SATOGLFinder.ResultList;
                 this.logger.Info("GLDiscovery, " + printerCount.ToString() + " print server(s) found");
 
                 if (this.DiscoveringCompleted != null)
@@ -125,10 +125,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 for (int index = 0; index < printerCount; index++)
                 {
                     PrinterInfo printerInformation = new PrinterInfo();
-                    printerInformation.printerName = resultList[index][(int)Snmp.eResultIdx.eName];
-                    printerInformation.printerType = resultList[index][(int)Snmp.eResultIdx.eType];
-                    printerInformation.macAddress = resultList[index][(int)Snmp.eResultIdx.eMAC].Replace(':', '-');
-                    printerInformation.ipAddress = System.Net.IPAddress.Parse(resultList[index][(int)Snmp.eResultIdx.eIP]);
+                    printerInformation.printerName = resultList[index][(int)IxneVik.eResultIdx.eName];
+                    printerInformation.printerType = resultList[index][(int)IxneVik.eResultIdx.eType];
+                    printerInformation.macAddress = resultList[index][(int)IxneVik.eResultIdx.eMAC].Replace(':', '-');
+                    printerInformation.ipAddress = System.Net.IPAddress.Parse(resultList[index][(int)IxneVik.eResultIdx.eIP]);
 
                     lock (this.printers.SyncRoot)
                     {

@@ -6,7 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 
-namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.Telrivia.Snmp
+namespace IxneVik
 {
     public enum eResultIdx
     {

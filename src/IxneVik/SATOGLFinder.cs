@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 
-namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.Telrivia.Snmp
+namespace IxneVik
 {
     class SATOGLFinder
     {
@@ -38,7 +38,8 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 client.EnableBroadcast = true;
                 client.Send(data, data.Length, new IPEndPoint(IPAddress.Parse(address), 161));
 
-                DateTime endTime = DateTime.Now.AddMilliseconds(ProviderConstants.DISCOVERY_CLIENT_WAIT_TIME);
+                DateTime endTime = DateTime.Now.AddMilliseconds(
+                    Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.Telrivia.ProviderConstants.DISCOVERY_CLIENT_WAIT_TIME);
                 while (DateTime.Now < endTime)
                 {
                     client.Client.ReceiveTimeout = Math.Max(1, (int)(endTime - DateTime.Now).TotalMilliseconds);
