@@ -1,4 +1,3 @@
-using Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary;
 using Microsoft.SensorServices.Rfid.Utilities;
 
 namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.Telrivia
