@@ -8,5 +8,16 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
         internal IPAddress ipAddress = new System.Net.IPAddress(0);
         internal string printerName = "";
         internal string printerType = "";
+
+        public override bool Equals(object obj)
+        {
+            PrinterInfo other = obj as PrinterInfo;
+            return other != null && macAddress == other.macAddress && ipAddress.Equals(other.ipAddress);
+        }
+
+        public override int GetHashCode()
+        {
+            return macAddress.GetHashCode();
+        }
     }
 }

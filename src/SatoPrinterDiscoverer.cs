@@ -35,6 +35,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
         public void Dispose()
         {
+            this.processDiscovery = false;
         }
 
         /// <summary>
@@ -88,7 +89,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
             if (this.printers != null)
             {
-                this.printers.Clear();
+                lock (this.printers.SyncRoot)
+                {
+                    this.printers.Clear();
+                }
             }
         }
 
@@ -132,6 +136,10 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 
                     lock (this.printers.SyncRoot)
                     {
+                        if (!this.processDiscovery)
+                        {
+                            break;
+                        }
                         if (this.IsPrinterExist(printerInformation))
                         {
                             this.printers[printerInformation] = DateTime.Now;

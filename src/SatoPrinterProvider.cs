@@ -215,6 +215,8 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
 			// the first call.. Hence this check
             if (alive)
             {
+                discoverer.PrinterDiscovered -= newPrinterDiscovered;
+                discoverer.Dispose();
                 connectionManager.Dispose();
                 notificationsManager.Dispose();
             
