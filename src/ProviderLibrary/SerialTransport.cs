@@ -43,9 +43,8 @@ namespace Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary
             port = new SerialPort(settings.PortName, settings.BaudRate);
             port.DataReceived += new SerialDataReceivedEventHandler(OnRxChar);
             port.RtsEnable = true;
-            port.Open();
-
             this.isDisposed = false;
+            port.Open();
 
             return true;
         }

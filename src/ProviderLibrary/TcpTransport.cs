@@ -56,6 +56,7 @@ namespace Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary
       public void InternalClose()
       {
          shouldRun = false;
+         online = false;
          logger.Info("should run set to false for [ {0}:{1} ]", 
             settings.Host, settings.Port.ToString());
          if (receiver != null)
@@ -138,6 +139,7 @@ namespace Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary
          catch (Exception ex)
          {
             logger.Fatal("Exception in send method" + ex);
+            throw new TransportException("Exception in send method", ex);
          }
       }
 
@@ -343,6 +345,8 @@ namespace Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary
             receiver.IsBackground = true;
             shouldRun = true;
             online = true;
+            disposed = false;
+            stopListeningEvent.Reset();
             String extraInfo = " :[" + 
                ((System.Net.IPEndPoint)client.Client.LocalEndPoint).Port.ToString() + "]";
             logger.Info("Device at [{0}:{1}] is being opened" + extraInfo,
