@@ -138,7 +138,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 {
                     this.baseLogger.Info(e.StackTrace);
                 }
-                throw e;
+                throw;
             }
             return response;
         }

@@ -323,7 +323,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                     success = transport.Open();
                     if (!success)
                     {
-                        Close();
+                        transport.Close();
 
                         throw new RfidProviderException("Opening the reader port failed.", "");
                     }
@@ -563,7 +563,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 catch (Exception e)
                 {
                     logger.Error("Failed in sending set property command {0}", e);
-                    throw e;
+                    throw;
                 }
             }
 
@@ -809,9 +809,18 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             {
                 try
                 {
+                    String errorString = "";
                     foreach (KeyValuePair<PropertyKey, object> pair in ppCommand.PropertyProfile)
                     {
-                        SetProperty(pair.Key.PropertyName, pair.Value.ToString());
+                        errorString += SetProperty(pair.Key.PropertyName, pair.Value.ToString());
+                    }
+
+                    if (errorString != "")
+                    {
+                        ret[0] = ppCommand;
+                        ret[1] = new CommandError(ErrorCode.UnknownError, errorString,
+                            ErrorCode.UnknownError.Value.ToString());
+                        return ret;
                     }
 
                     currentProfile = ppCommand.PropertyProfile;
@@ -1223,7 +1232,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 catch (Exception e)
                 {
                     logger.Error("Failed in sending vendor defined command {0}", e);
-                    throw e;
+                    throw;
                 }
             }
 
@@ -1997,7 +2006,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 catch (Exception e)
                 {
                     logger.Error("Failed in sending add print template command {0}", e);
-                    throw e;
+                    throw;
                 }
                 finally
                 {
@@ -2370,7 +2379,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             catch (Exception e)
             {
                 logger.Error("Failed in sending get supported air protocol command {0}", e);
-                throw e;
+                throw;
             }
             finally
             {
@@ -2419,7 +2428,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             catch (Exception e)
             {
                 logger.Error("Failed in sending get current air protocol in use command {0}", e);
-                throw e;
+                throw;
             }
             finally
             {
@@ -2496,7 +2505,7 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
             catch (Exception e)
             {
                 logger.Error("Failed in sending set current air protocol in use command {0}", e);
-                throw e;
+                throw;
             }
             finally
             {
