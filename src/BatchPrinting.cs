@@ -161,11 +161,18 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                                 {
                                     extractedValue = "0" + extractedValue;
                                 }
-                                long l = long.Parse(extractedValue, System.Globalization.NumberStyles.HexNumber);
-                                l = l + (long)dic.Value.Increment;
-                                newValue = l.ToString("X2");
-                                tempFieldList[dic.Key] = ProviderHelper.ReplaceString(valInStr, (int)dic.Value.StartPosition, (int)dic.Value.EndPosition, newValue);
-                                logger.Info("New value after increment : " + tempFieldList[dic.Key]);
+                                long l = 0;
+                                if (long.TryParse(extractedValue, System.Globalization.NumberStyles.HexNumber, null, out l))
+                                {
+                                    l = l + (long)dic.Value.Increment;
+                                    newValue = l.ToString("X2");
+                                    tempFieldList[dic.Key] = ProviderHelper.ReplaceString(valInStr, (int)dic.Value.StartPosition, (int)dic.Value.EndPosition, newValue);
+                                    logger.Info("New value after increment : " + tempFieldList[dic.Key]);
+                                }
+                                else
+                                {
+                                    logger.Info("Increment key : " + dic.Key + " failed. valInStr : " + valInStr);
+                                }
                             }
                             else if (dic.Value.IncrementFormat == DataFormat.Binary)
                             {

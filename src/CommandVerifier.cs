@@ -224,18 +224,18 @@ namespace Microsoft.RadioFrequencyIdentification.DeviceServiceProviderInterface.
                 if (possibleValues.Trim().Length == 0)
                     return true;
 
-                if (possibleValues.IndexOf('-') >= 0)
+                if (possibleValues.IndexOf('-', 1) > 0)
                 {
                     long max = 0;
                     long min = 0;
-                    min = Int64.Parse(possibleValues.Split(new char[] { '-' })[0]);
-                    max = Int64.Parse(possibleValues.Split(new char[] { '-' })[1]);
+                    min = Int64.Parse(possibleValues.Substring(0, possibleValues.IndexOf('-', 1)));
+                    max = Int64.Parse(possibleValues.Substring(possibleValues.IndexOf('-', 1) + 1));
                     logger.Info("Max value : " + max.ToString());
                     logger.Info("Min value : " + min.ToString());
                     long val = Int64.Parse(value);
                     return (val <= max && val >= min) ? true : false;
                 }
-                else if (possibleValues.IndexOf(',') >= 0)
+                else
                 {
                     long val = Int64.Parse(value);
                     string[] range = possibleValues.Split(new char[] { ',' });
