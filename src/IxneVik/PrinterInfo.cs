@@ -289,8 +289,10 @@ namespace IxneVik
             foreach (string o in objid)
             {
                 int n = Convert.ToInt32(o);
-                if (n > 0xff) objidlength++;
-                if (n > 0xffff) objidlength += 2;
+                if (n > 0x7f) objidlength++;
+                if (n > 0x3fff) objidlength++;
+                if (n > 0x1fffff) objidlength++;
+                if (n > 0xfffffff) objidlength++;
             }
 
             temppkgData.Add(0x30);
@@ -346,9 +348,9 @@ namespace IxneVik
 
                 temp_encoded_char.Add((byte)(n & 0x7f));
                 if (n > 0x7f) temp_encoded_char.Add((byte)((n >> 7 & 0x7f) | 0x80));
-                if (n > 0x7fff) temp_encoded_char.Add((byte)((n >> 14 & 0x7f) | 0x80));
-                if (n > 0x7fffff) temp_encoded_char.Add((byte)((n >> 21 & 0x7f) | 0x80));
-                if (n > 0x7fffffff) temp_encoded_char.Add((byte)((n >> 28 & 0x7f) | 0x80));
+                if (n > 0x3fff) temp_encoded_char.Add((byte)((n >> 14 & 0x7f) | 0x80));
+                if (n > 0x1fffff) temp_encoded_char.Add((byte)((n >> 21 & 0x7f) | 0x80));
+                if (n > 0xfffffff) temp_encoded_char.Add((byte)((n >> 28 & 0x7f) | 0x80));
 
                 for (int temp_insert_index = temp_encoded_char.Count - 1; temp_insert_index >= 0; temp_insert_index--)
                 {

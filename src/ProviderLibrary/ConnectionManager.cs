@@ -127,6 +127,8 @@ namespace Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary
 		public bool IsAsynchronousModeReader(PhysicalDeviceProxy reader)
 		{
             IReaderLayer layer = (IReaderLayer) IReader2ReaderLayer[reader];            
+			if (layer == null)
+				throw connectionDownException;
 			return layer.AsynchronousMode;
 		}
 

@@ -60,7 +60,12 @@ namespace Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary
 
         public void RegisterForEvents(PhysicalDeviceProxy reader)
         {
-            connectionManager.GetReaderlayer(reader).ResponseHandler += eventHandler;
+            IReaderLayer readerlayer = connectionManager.GetReaderlayer(reader);
+            if (readerlayer == null)
+            {
+                throw ConnectionManager.connectionDownException;
+            }
+            readerlayer.ResponseHandler += eventHandler;
         }
 
 
@@ -89,7 +94,7 @@ namespace Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary
             PhysicalDeviceProxy reader = connectionManager.GetReader(source);
             if (logger.CurrentLevel >= Microsoft.SensorServices.Rfid.Utilities.LogLevel.INFO)
                 logger.Info("Received reader layer from reader "
-                 + reader + " event - id " + args.id + " data " + args.data);
+                 + reader + " event - id " + BitConverter.ToString(args.id) + " data " + (args.data == null ? "" : BitConverter.ToString(args.data)));
 
             TagDataSelector selector = new TagDataSelector();
             selector.IsId = true;
