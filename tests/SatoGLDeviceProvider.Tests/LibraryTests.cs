@@ -46,6 +46,7 @@ namespace SatoGLDeviceProvider.Tests
             Assert.Equal("Invalid parameter value. Name : 'Qty' Value : '1000000'", Verify("SET_PRINT_QTY", "Qty", "1000000"));
             Assert.Equal("Invalid parameter value. Name : 'Rotation' Value : '4'", Verify("ADD_TEXT", TextWith("FontType", "XM", "Rotation", "4")));
             Assert.Equal("Invalid parameter value. Name : 'FontType' Value : 'XZ'", Verify("ADD_TEXT", TextWith("FontType", "XZ")));
+            Assert.Equal("", Verify("ADD_EPC_TRADEMARK", "Pos-X", "1", "Pos-Y", "1", "Enlargement-H", "1", "Enlargement-V", "1", "Rotation", "0", "LogoIDNo", "2"));
         }
 
         [Fact]

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO.SensorServices.Rfid.Client;
 using System.Text;
+using System.Threading;
 using Microsoft.SensorServices.Rfid.Dspi;
+using Microsoft.SensorServices.Rfid.Dspi.ProviderLibrary;
 using Xunit;
 
 namespace SatoGLDeviceProvider.Tests
@@ -128,10 +130,12 @@ namespace SatoGLDeviceProvider.Tests
             fields.Add("Serial", "SN0099");
             fields.Add("Lot", "L0E");
             fields.Add("Bits", "B011");
+            fields.Add("Code", "ZZ");
             Dictionary<string, FieldIncrementInfo> increments = new Dictionary<string, FieldIncrementInfo>();
             increments.Add("Serial", new FieldIncrementInfo(3, 6, 1, DataFormat.Decimal));
             increments.Add("Lot", new FieldIncrementInfo(2, 3, 1, DataFormat.Hexadecimal));
             increments.Add("Bits", new FieldIncrementInfo(2, 4, 1, DataFormat.Binary));
+            increments.Add("Code", new FieldIncrementInfo(1, 2, 1, DataFormat.Hexadecimal));
 
             session.Succeed(printer, new PrintTagCommand(new PrintLabel(null, null, null, null, fields, null), 3, increments));
 
@@ -142,6 +146,7 @@ namespace SatoGLDeviceProvider.Tests
                 Dictionary<string, string> label = ((TagPrintedEvent)session.Notifications[i].Event).PrintLabel.TextFieldsAndBarcodes;
                 Assert.Equal(expected[i], label["Serial"] + " " + label["Lot"] + " " + label["Bits"]);
                 Assert.Equal("Widget", label["Product"]);
+                Assert.Equal("ZZ", label["Code"]);
             }
             string printed = session.FirstPrinted("SN0101");
             Assert.Equal(3, printed.Split(new[] { "_FORMAT=\"5\"" }, StringSplitOptions.None).Length - 1);
@@ -171,6 +176,10 @@ namespace SatoGLDeviceProvider.Tests
 
             byte[] read = session.Succeed(printer, new GetTagDataCommand()).Response.GetTagData();
             Assert.Equal("333033343235374246343030423738303030303443423246", Encoding.ASCII.GetString(read));
+
+            session.FirstPrinter.Dispose();
+            Thread.Sleep(1000);
+            Assert.Throws<TransportException>(() => printer.SendMessage(new WriteTagDataCommand(Encoding.ASCII.GetBytes("30"))));
         }
     }
 }

@@ -29,21 +29,7 @@ namespace SatoGLDeviceProvider.Tests
             Assert.Equal(9100, metadata.DevicePropertyMetadata[new PropertyKey("Network", "Command Port")].DefaultValue);
         }
 
-        [Fact]
-        public void SetProviderPropertyAcceptsKnownKeysOnlyAndShutdownCanBeRepeated()
-        {
-            session.Provider.SetProviderProperty(new EntityProperty(new PropertyKey("General", "Discovery Interval"), 30));
-
-            RfidProviderException error = Assert.Throws<RfidProviderException>(() =>
-                session.Provider.SetProviderProperty(new EntityProperty(new PropertyKey("General", "Colour"), "red")));
-            Assert.Contains("General groupname/ Colour propertyname is not supported", error.Message);
-
-            session.Provider.Shutdown();
-            session.Provider.Shutdown();
-        }
-
-        [Fact]
-        public void TriggerDiscoveryReportsEachPrinterByMacAddress()
+        private List<DeviceInformation> CollectDiscoveredPrinters()
         {
             List<DeviceInformation> found = new List<DeviceInformation>();
             session.Provider.DiscoveryEvent += delegate(object sender, DiscoveryEventArgs e)
@@ -53,6 +39,35 @@ namespace SatoGLDeviceProvider.Tests
                     found.Add(e.DeviceInformation);
                 }
             };
+            return found;
+        }
+
+        [Fact]
+        public void SetProviderPropertyAcceptsKnownKeysOnlyAndShutdownCanBeRepeated()
+        {
+            session.Provider.SetProviderProperty(new EntityProperty(new PropertyKey("General", "Discovery Interval"), 30));
+
+            RfidProviderException error = Assert.Throws<RfidProviderException>(() =>
+                session.Provider.SetProviderProperty(new EntityProperty(new PropertyKey("General", "Colour"), "red")));
+            Assert.Contains("General groupname/ Colour propertyname is not supported", error.Message);
+
+            List<DeviceInformation> found = CollectDiscoveredPrinters();
+            session.Provider.TriggerDiscovery();
+            session.Provider.Shutdown();
+            session.Provider.Shutdown();
+            Thread.Sleep(7000);
+            Assert.Empty(found);
+        }
+
+        [Fact]
+        public void TriggerDiscoveryReportsEachPrinterByMacAddress()
+        {
+            List<DeviceInformation> found = CollectDiscoveredPrinters();
+            session.Provider.TriggerDiscovery();
+            Thread.Sleep(1000);
+            session.Provider.StopDiscovery();
+            Thread.Sleep(3000);
+            Assert.Empty(found);
             try
             {
                 session.Provider.TriggerDiscovery();
@@ -158,6 +173,9 @@ namespace SatoGLDeviceProvider.Tests
             profile.Add(new PropertyKey("General", "Description"), "Outbound labels");
             profile.Add(new PropertyKey("Command", "Request Timeout"), 5000);
             session.Succeed(printer, new ApplyPropertyProfileCommand(profile));
+            PropertyProfile refused = new PropertyProfile("refused");
+            refused.Add(new PropertyKey("RF", "Air Protocols In Use"), "EPC Class 0");
+            Assert.Equal("NAK response from the printer", session.Send(printer, new ApplyPropertyProfileCommand(refused)).CommandError.Message);
 
             PropertyProfile current = session.Succeed(printer, new GetCurrentPropertyProfileCommand()).Response.PropertyProfile;
             Assert.Equal(11, current.Count);
